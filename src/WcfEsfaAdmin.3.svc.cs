@@ -12,7 +12,6 @@ using Cytenor.Esfa.Modelo.Entidades.DTO;
 namespace eSFAApi
 {
     // NOTA: puede usar el comando "Rename" del menú "Refactorizar" para cambiar el nombre de clase "WcfEsfaAdmin" en el código y en el archivo de configuración a la vez.
-    [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
     public partial class WcfEsfaAdmin : IWcfEsfaAdmin
     {
         /// <summary>

@@ -10,7 +10,6 @@ using System.ServiceModel;
 
 namespace eSFAApi
 {
-    [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
     public partial class WcfEsfaAdmin : IWcfEsfaAdmin
     {
         public virtual string Login(UserT resultado)

@@ -12,8 +12,7 @@ using System.Runtime.Serialization.Json;
 
 namespace eSFAApi
 {
-    [System.ServiceModel.ServiceBehavior(IncludeExceptionDetailInFaults = true)]
-    public class WcfEsfaAdmin : IWcfEsfaAdmin
+    public partial class WcfEsfaAdmin : IWcfEsfaAdmin
     {
         public virtual string ObtenerIntegrarTabular(string routeId, string fecha)
         {

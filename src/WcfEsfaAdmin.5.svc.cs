@@ -18,7 +18,6 @@ using System.ServiceModel.Web;
 
 namespace eSFAApi
 {
-    [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
     public partial class WcfEsfaAdmin : IWcfEsfaAdmin
     {
         /// <summary>

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Cytenor.Esfa.Modelo.Entidades;
 using Cytenor.Esfa.Modelo.Entidades.DTO;
-using Cytenor.Esfa.Modelo.Entidades.Seguridad;
 
 namespace eSFAApi
 {

@@ -16,7 +16,7 @@ using Cytenor.Esfa.Modelo.Entidades;
 namespace eSFAApi
 {
     [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
-    public class WcfEsfaAdmin : IWcfEsfaAdmin
+    public partial class WcfEsfaAdmin : IWcfEsfaAdmin
     {
         public virtual string ObtenerRutas(string user)
         {

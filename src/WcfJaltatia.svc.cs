@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 using Cytenor.Esfa.Modelo.Entidades;
 using eSFAApi.Vertical;
 using Cytenor.Esfa.Modelo.Entidades.DTO;
-using eSFAApi.Models;
 
 namespace eSFAApi
 {

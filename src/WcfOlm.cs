@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Cytenor.Esfa.Modelo.Entidades;
 using Cytenor.Esfa.Modelo.Entidades.DTO;
-using Cytenor.Esfa.Modelo.Entidades.Reporte;
 using System;
 using System.Data.Entity;
 using System.Linq;
