@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Instala lo que falta en la maquina, compila y ejecuta.
-#   ./run.sh test   compila y corre las pruebas bajo Mono
+#   ./run.sh start [base]   sirve los cuatro servicios en <base> (http://localhost:8080/ si no se da)
+#   ./run.sh test           compila y corre las pruebas bajo Mono
 set -euo pipefail
 cd "$(dirname "$0")"
 
@@ -9,7 +10,13 @@ if ! command -v mono >/dev/null; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete >/dev/null
 fi
 
+bash stubs/postgres.sh
+
 case "${1:-}" in
+    start)
+        dotnet build src/eSFAApi.csproj -nologo -v q
+        exec mono src/bin/Debug/net48/eSFAApi.exe "${@:2}"
+        ;;
     test)
         dotnet build tests/Tests.csproj -nologo -v q
         paquetes=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
@@ -24,7 +31,7 @@ case "${1:-}" in
         exit "$rc"
         ;;
     *)
-        echo "uso: $0 test" >&2
+        echo "uso: $0 start [base] | test" >&2
         exit 2
         ;;
 esac
