@@ -107,6 +107,9 @@ namespace eSFAApi
                              $"WHERE USER_ID = {userId} AND DELIVERED = 'N' AND " +
                              $"CAST(create_date as DATE) = CAST('{stringFecha[0] + stringFecha[1].PadLeft(2, '0') + stringFecha[2].PadLeft(2, '0')}' AS DATE) ";
 
+                    foreach (T_NOTIFICATION notificacion in context.Database.SqlQuery<T_NOTIFICATION>(queryNotificaciones))
+                        resultado.Add(JObject.FromObject(notificacion));
+
                     objetoResultado.Notificaciones = resultado;
                     objetoResultado.Exito = true;
                 }

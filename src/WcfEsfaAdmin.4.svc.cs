@@ -78,7 +78,29 @@ namespace eSFAApi
 
         public virtual string CrearNuevoCliente(NuevoClienteT content)
         {
-            return null;
+            using (eSFAEntities context = new eSFAEntities())
+            {
+                dynamic resultadoJson = new JObject();
+                try
+                {
+                    context.T_CUSTOMER.Add(new T_CUSTOMER
+                    {
+                        CUSTOMER_ID = content.CUSTOMER_ID,
+                        NAME = content.NAME,
+                        LATITUDE = content.LATITUDE,
+                        LONGITUDE = content.LONGITUDE
+                    });
+                    context.SaveChanges();
+
+                    resultadoJson.Exito = true;
+                }
+                catch (Exception ex)
+                {
+                    resultadoJson.Exito = false;
+                    resultadoJson.Mensaje = ex.Message;
+                }
+                return JsonConvert.SerializeObject(resultadoJson, Formatting.None);
+            }
         }
     }
 }

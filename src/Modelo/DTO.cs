@@ -13,6 +13,10 @@ namespace Cytenor.Esfa.Modelo.Entidades.DTO
 
     public class NuevoClienteT
     {
+        public string CUSTOMER_ID { get; set; }
+        public string NAME { get; set; }
+        public decimal? LATITUDE { get; set; }
+        public decimal? LONGITUDE { get; set; }
     }
 
     public class KpiT

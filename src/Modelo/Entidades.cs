@@ -38,6 +38,15 @@ namespace Cytenor.Esfa.Modelo.Entidades
         public Nullable<decimal> duration { get; set; }
     }
 
+    public partial class T_CUSTOMER
+    {
+        [Key]
+        public string CUSTOMER_ID { get; set; }
+        public string NAME { get; set; }
+        public Nullable<decimal> LATITUDE { get; set; }
+        public Nullable<decimal> LONGITUDE { get; set; }
+    }
+
     public partial class T_CUSTOMERS_X_T_ROUTE
     {
         [Key, Column(Order = 0)]
@@ -154,5 +163,14 @@ namespace Cytenor.Esfa.Modelo.Entidades
     {
         public string TYPE { get; set; }
         public string SKU { get; set; }
+    }
+
+    public partial class T_NOTIFICATION
+    {
+        public int ID { get; set; }
+        public string MESSAGE { get; set; }
+        public Nullable<DateTime> CREATE_DATE { get; set; }
+        public string USER_ID { get; set; }
+        public string DELIVERED { get; set; }
     }
 }

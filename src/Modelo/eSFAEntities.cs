@@ -34,5 +34,6 @@ namespace Cytenor.Esfa.Modelo.Entidades
         public virtual DbSet<t_kpi_log> t_kpi_log { get; set; }
         public virtual DbSet<T_SHIPMENT_PRIORITY> T_SHIPMENT_PRIORITY { get; set; }
         public virtual DbSet<T_ESFA_LICENSES> T_ESFA_LICENSES { get; set; }
+        public virtual DbSet<T_CUSTOMER> T_CUSTOMER { get; set; }
     }
 }
