@@ -47,7 +47,6 @@ namespace eSFAApi
                         resultadoJson.FirstName = user.FIRST_NAME;
                         resultadoJson.LastName = user.LAST_NAME;
                         resultadoJson.UserType = user.USER_TYPE;
-                        resultadoJson.Password = user.PASSWORD;
 
                         dynamic envio = new JObject();
 

@@ -27,7 +27,7 @@ namespace eSFAApi
 
                     string systemCompanyId = ctx.T_SYSTEM_COMPANY.First().SYSTEM_COMPANY_ID;
 
-                    var vSelect = ctx.T_USER.FirstOrDefault(x => x.USER_ID.Equals(resultado.User) && x.USER_TYPE.Equals("D"));
+                    var vSelect = ctx.T_USER.FirstOrDefault(x => x.USER_ID.Equals(resultado.User) && x.PASSWORD.Equals(resultado.Pass) && x.USER_TYPE.Equals("D"));
 
                     if (vSelect == null)
                         return JsonConvert.SerializeObject(null, Formatting.None);
@@ -36,7 +36,6 @@ namespace eSFAApi
                     jsonObj.FirstName = vSelect.FIRST_NAME;
                     jsonObj.LastName = vSelect.LAST_NAME;
                     jsonObj.UserType = vSelect.USER_TYPE;
-                    jsonObj.Password = vSelect.PASSWORD;
 
                     dynamic jsonDados = new JObject();
 

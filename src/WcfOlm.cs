@@ -57,7 +57,7 @@ namespace eSFAApi
 
                     var id_empresa = db.T_SYSTEM_COMPANY.First().SYSTEM_COMPANY_ID;
 
-                    var vendedor = db.T_USER.FirstOrDefault(x => x.USER_ID.Equals(resultado.User) && x.USER_TYPE.Equals("D"));
+                    var vendedor = db.T_USER.FirstOrDefault(x => x.USER_ID.Equals(resultado.User) && x.PASSWORD.Equals(resultado.Pass) && x.USER_TYPE.Equals("D"));
 
                     if (vendedor == null)
                         return JsonConvert.SerializeObject(null);
@@ -65,7 +65,6 @@ namespace eSFAApi
                     login.FirstName = vendedor.FIRST_NAME;
                     login.LastName = vendedor.LAST_NAME;
                     login.UserType = vendedor.USER_TYPE;
-                    login.Password = vendedor.PASSWORD;
 
                     dynamic permiso = new JObject();
                     permiso.RouteId = resultado.User;

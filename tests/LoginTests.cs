@@ -40,7 +40,7 @@ namespace Tests
         public void JaltatiaYOlmDanElVendedorConSuLicenciaDeEquipo()
         {
             Insertar("T_SYSTEM_COMPANY", new { SYSTEM_COMPANY_ID = "SC1" });
-            Insertar("T_USER", new { USER_ID = "D1", FIRST_NAME = "Ana", USER_TYPE = "D", PASSWORD = "x" });
+            Insertar("T_USER", new { USER_ID = "D1", FIRST_NAME = "Ana", USER_TYPE = "D", PASSWORD = "clave" });
 
             foreach (var servicio in new WcfEsfaAdmin[] { new WcfJaltatia(), new WcfOlm() })
             {
@@ -48,9 +48,11 @@ namespace Tests
 
                 Assert.True((bool)login.Exito);
                 Assert.Equal("Ana", (string)login.FirstName);
+                Assert.Null(login.Password);
                 Assert.Equal("SC1", (string)login.Licencia.SystemCompanyId);
                 Assert.Equal("equipo1", new CriptografiaServicio().Desencriptar((string)login.Licencia.License));
                 Assert.Equal("null", servicio.Login(Usuario("NADIE")));
+                Assert.Equal("null", servicio.Login(Usuario("D1", "otra")));
             }
         }
 
