@@ -57,9 +57,8 @@ namespace eSFAApi
                         registro.Longitude = item.longitude;
                         registro.Venta = item.total_cash;
                         registro.Canceled = item.canceled;
-                        // "hh" is a 12-hour clock with no AM/PM marker, so morning and evening
-                        // times look the same.
-                        string fechaDocumento = item.doc_date.HasValue ? item.doc_date.Value.ToString("dd/MM/yy hh:mm") : null;
+                        // "HH" is a 24-hour clock, so morning and evening times show apart.
+                        string fechaDocumento = item.doc_date.HasValue ? item.doc_date.Value.ToString("dd/MM/yy HH:mm") : null;
                         if (fechaDocumento == null)
                         {
                             fechaDocumento = "sin datos";

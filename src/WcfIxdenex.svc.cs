@@ -153,9 +153,8 @@ namespace eSFAApi
                         puntoRutaJs.Longitude = puntoRuta.longitude;
                         puntoRutaJs.Venta = puntoRuta.total_cash;
                         puntoRutaJs.Canceled = puntoRuta.canceled;
-                        // "hh" is a 12-hour clock with no AM/PM marker, so 13:05 and 01:05 show
-                        // the same.
-                        puntoRutaJs.DocDate = puntoRuta.doc_date?.ToString("dd/MM/yy hh:mm") ?? "";
+                        // "HH" is a 24-hour clock, so 13:05 and 01:05 show apart.
+                        puntoRutaJs.DocDate = puntoRuta.doc_date?.ToString("dd/MM/yy HH:mm") ?? "";
                         puntoRutaJs.Fuera = puntoRuta.fuera;
 
                         jsonPuntos.Add(puntoRutaJs);

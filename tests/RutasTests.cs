@@ -57,7 +57,7 @@ namespace Tests
             Assert.Equal("02/03/26 09:30", (string)puntos[0].DocDate);
             Assert.Equal("Dos", (string)puntos[1].Name);
             Assert.Equal("Cerrado", (string)puntos[1].Series);
-            Assert.Equal("02/03/26 03:05", (string)puntos[1].DocDate);
+            Assert.Equal("02/03/26 15:05", (string)puntos[1].DocDate);
         }
 
         [Fact]
@@ -71,7 +71,7 @@ namespace Tests
             Insertar("T_CUSTOMERS_X_T_ROUTE", new { ROUTE_ID = "R1", CUSTOMER_ID = "C4", DAY_ = "2", WEEK_ = "1" });
             Insertar("T_KEY_PERFORMANCE_INDICATORS", new { route_id = "R1", customer_id = "C1", curr_date = new DateTime(2026, 3, 2, 9, 0, 0), latitude = 14.6m });
             Insertar("T_KEY_PERFORMANCE_INDICATORS", new { route_id = "R1", customer_id = "C3", curr_date = new DateTime(2026, 3, 2, 10, 0, 0) });
-            Insertar("t_kpi_sales", new { DOC_ENTRY = "1_A_10", DOC_NUM = 10m, CARD_CODE = "C1", SLP_CODE = "R1", DOC_TOTAL = 80m, DOC_DATE = new DateTime(2026, 3, 2, 9, 5, 0) });
+            Insertar("t_kpi_sales", new { DOC_ENTRY = "1_A_10", DOC_NUM = 10m, CARD_CODE = "C1", SLP_CODE = "R1", DOC_TOTAL = 80m, DOC_DATE = new DateTime(2026, 3, 2, 13, 5, 0) });
 
             var puntos = Json(new WcfIxdenex().ObtenerEjecucionRuta("R1", "2026-3-2"));
 
@@ -84,6 +84,7 @@ namespace Tests
                         Assert.Equal("N", (string)punto.Fuera);
                         Assert.Equal("10", (string)punto.DocNum);
                         Assert.Equal(14.6m, (decimal)punto.Latitud);
+                        Assert.Equal("02/03/26 13:05", (string)punto.DocDate);
                         break;
                     case "C2":
                         Assert.Equal("N", (string)punto.Fuera);
