@@ -107,11 +107,11 @@ namespace eSFAApi
                                 LATITUDE = kpiH.Latitude,
                                 LONGITUDE = kpiH.Longitude
                             });
-                            // Line rows are matched to a header by the raw DocEntry alone. If two
-                            // headers share a DocEntry, each one collects the other's lines too.
+                            // Line rows are matched to a header by the raw DocEntry and the document
+                            // type, so an invoice and an order sharing a DocEntry keep their own lines.
                             // If KpiR is null while headers are present, this throws and the whole
                             // upload rolls back.
-                            context.t_kpi_sales_row.AddRange(((IEnumerable<KpiSalesRow>)content.KpiR).Where<KpiSalesRow>((KpiSalesRow x) => x.DocEntry == kpiH.DocEntry).Select<KpiSalesRow, t_kpi_sales_row>((KpiSalesRow x) => new t_kpi_sales_row()
+                            context.t_kpi_sales_row.AddRange(((IEnumerable<KpiSalesRow>)content.KpiR).Where<KpiSalesRow>((KpiSalesRow x) => x.DocEntry == kpiH.DocEntry && x.DocType == kpiH.DocType).Select<KpiSalesRow, t_kpi_sales_row>((KpiSalesRow x) => new t_kpi_sales_row()
                             {
                                 DOC_ENTRY = string.Format("{0:####}_{1}_{2:####}", kpiH.DocEntry, kpiH.Series, kpiH.DocNum),
                                 DOC_TYPE = x.DocType,
@@ -184,7 +184,7 @@ namespace eSFAApi
                 }
                 catch (Exception exception)
                 {
-                    context.Database.CurrentTransaction.Rollback();
+                    context.Database.CurrentTransaction?.Rollback();
                     // The full exception text, including the stack trace, goes back to the caller
                     // as the response body.
                     expression = JsonConvert.SerializeObject(exception.ToString());

@@ -22,10 +22,17 @@ namespace Tests
             Kpis = new[] { new KpiRow { curr_date = "02/03/2026 09:00:00", route_id = "R1", customer_id = "C1", coverage = 0.5m } },
             KpiH = new[]
             {
-                new KpiSales { DocEntry = 5, Series = "A", DocNum = 7, CardCode = "C1", SlpCode = "R1", DocTotal = 20m, DocDate = fechaVenta,
+                new KpiSales { DocEntry = 5, Series = "A", DocNum = 7, DocType = "I", CardCode = "C1", SlpCode = "R1", DocTotal = 20m, DocDate = fechaVenta,
+                    DocDueDate = "02/03/2026 11:00:00", CreateDate = "02/03/2026 11:00:00" },
+                // Un pedido con el mismo DocEntry que la factura se queda con sus propias lineas.
+                new KpiSales { DocEntry = 5, Series = "B", DocNum = 8, DocType = "O", CardCode = "C3", SlpCode = "R1", DocDate = fechaVenta,
                     DocDueDate = "02/03/2026 11:00:00", CreateDate = "02/03/2026 11:00:00" }
             },
-            KpiR = new[] { new KpiSalesRow { DocEntry = 5, LineNum = 0, ItemCode = "P1", LineTotal = 20m } },
+            KpiR = new[]
+            {
+                new KpiSalesRow { DocEntry = 5, DocType = "I", LineNum = 0, ItemCode = "P1", LineTotal = 20m },
+                new KpiSalesRow { DocEntry = 5, DocType = "O", LineNum = 0, ItemCode = "P2" }
+            },
             KpiL = new[] { new KpiLog { event_type = "NO_SALE", route_id = "R1", customer_id = "C3", description = "1" } },
             KpiO = new[] { new KpiCustomerPriority { cliente = "C1", ruta = "R1", prioridad = 1 } }
         };
@@ -37,7 +44,8 @@ namespace Tests
 
             Assert.Equal(1, Consultar<int>("SELECT count(*) FROM T_KEY_PERFORMANCE_INDICATORS WHERE customer_id = 'C1'"));
             Assert.Equal("5_A_7", Consultar<string>("SELECT DOC_ENTRY FROM t_kpi_sales WHERE CARD_CODE = 'C1'"));
-            Assert.Equal("P1", Consultar<string>("SELECT ITEM_CODE FROM t_kpi_sales_row"));
+            Assert.Equal("P1", Consultar<string>("SELECT ITEM_CODE FROM t_kpi_sales_row WHERE DOC_ENTRY = '5_A_7'"));
+            Assert.Equal("P2", Consultar<string>("SELECT ITEM_CODE FROM t_kpi_sales_row WHERE DOC_ENTRY = '5_B_8'"));
             Assert.Equal(1, Consultar<int>("SELECT count(*) FROM t_kpi_sales WHERE CARD_CODE = 'C2'"));
             Assert.Equal(1, Consultar<int>("SELECT count(*) FROM t_kpi_log"));
             Assert.Equal("C1", Consultar<string>("SELECT CLIENTE FROM T_SHIPMENT_PRIORITY"));
