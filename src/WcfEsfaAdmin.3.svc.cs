@@ -36,14 +36,14 @@ namespace eSFAApi
                     //Se extraen las razones de no venta
                     string queryRazones =
                         "select tnsr.REASON_ID, tnsr.DESCRIPTION, COUNT(*) COUNT FROM t_kpi_log tkl JOIN T_NON_SALE_REASON tnsr ON CAST(tkl.DESCRIPTION AS DECIMAL) = tnsr.REASON_ID " +
-                             "where tkl.event_type = 'NO_SALE' and " +
+                             "where tkl.event_type = 'NO_SALE' and tkl.route_id = {1} and " +
                             "CAST(tkl.curr_date as DATE) = CAST({0} AS DATE) " +
                             "GROUP BY tnsr.REASON_ID, tnsr.DESCRIPTION ";
 
                     // The date parts are rejoined as year, month and day with no separators, with
                     // month and day padded to two digits, so a month of 3 becomes 03. The result
-                    // is sent as parameter {0} for the SQL cast to DATE.
-                    var query = context.Database.SqlQuery<Reason>(queryRazones, stringFecha[0] + stringFecha[1].PadLeft(2, '0') + stringFecha[2].PadLeft(2, '0'));
+                    // is sent as parameter {0} for the SQL cast to DATE; the route goes as {1}.
+                    var query = context.Database.SqlQuery<Reason>(queryRazones, stringFecha[0] + stringFecha[1].PadLeft(2, '0') + stringFecha[2].PadLeft(2, '0'), routeId);
 
 
                     // An empty day is reported through the exception path, so the caller gets
@@ -58,7 +58,7 @@ namespace eSFAApi
                         razon.IdRazon = elemento.REASON_ID;
                         razon.Descripcion = elemento.DESCRIPTION;
                         razon.Cantidad = elemento.COUNT;
-                        // Each share is the reason's count over the sum of all counts for the day,
+                        // Each share is the reason's count over the sum of all counts for the route's day,
                         // rounded to two decimals before formatting. For example, 3 of 7 gives
                         // 0.428…, which rounds to 0.43 and formats as 43.00 % (the separator
                         // depends on the server culture). The rounding happens first, so shares
@@ -104,10 +104,10 @@ namespace eSFAApi
                     //Se extraen las notificaciones
                     string queryNotificaciones =
                         "SELECT ID, MESSAGE, CREATE_DATE, USER_ID, DELIVERED FROM T_NOTIFICATION " +
-                             $"WHERE USER_ID = {userId} AND DELIVERED = 'N' AND " +
-                             $"CAST(create_date as DATE) = CAST('{stringFecha[0] + stringFecha[1].PadLeft(2, '0') + stringFecha[2].PadLeft(2, '0')}' AS DATE) ";
+                             "WHERE USER_ID = {0} AND DELIVERED = 'N' AND " +
+                             "CAST(create_date as DATE) = CAST({1} AS DATE) ";
 
-                    foreach (T_NOTIFICATION notificacion in context.Database.SqlQuery<T_NOTIFICATION>(queryNotificaciones))
+                    foreach (T_NOTIFICATION notificacion in context.Database.SqlQuery<T_NOTIFICATION>(queryNotificaciones, userId, stringFecha[0] + stringFecha[1].PadLeft(2, '0') + stringFecha[2].PadLeft(2, '0')))
                         resultado.Add(JObject.FromObject(notificacion));
 
                     objetoResultado.Notificaciones = resultado;

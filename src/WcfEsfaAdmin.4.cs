@@ -37,9 +37,8 @@ namespace eSFAApi
 
                 //LASIGNO Y OBTENGO EL DIA QUE ESTOY VISITANDO EN ESTE MOMENTO
                 String diaActual = "0";
-                // The schedule day comes from the server clock, not from the requested date, so
-                // past dates use today's weekday.
-                switch (DateTime.Now.DayOfWeek)
+                // The schedule day is the requested date's weekday.
+                switch (thisDay.DayOfWeek)
                 {
                     case DayOfWeek.Sunday:
                         diaActual = "0";

@@ -27,16 +27,16 @@ namespace eSFAApi
                 using (var db = new eSFAEntities())
                 {
                     // SqlQuery is deferred, so each query below re-runs its SQL on enumeration;
-                    // all use must stay inside the using block. routeId is not applied to any
-                    // filter.
+                    // all use must stay inside the using block. routeId is parameter {1}; sales
+                    // carry the route as slp_code.
                     var kpis =
                         db.Database.SqlQuery<T_KEY_PERFORMANCE_INDICATORS>("select * from t_key_performance_indicators tkpi where " +
-                                                                              "CAST(tkpi.curr_date as DATE) = CAST({0} AS DATE)", aux[0] + aux[1].PadLeft(2, '0') + aux[2].PadLeft(2, '0'));
+                                                                              "CAST(tkpi.curr_date as DATE) = CAST({0} AS DATE) and tkpi.route_id = {1}", aux[0] + aux[1].PadLeft(2, '0') + aux[2].PadLeft(2, '0'), routeId);
                     var kpisSales =
                         db.Database.SqlQuery<t_kpi_sales>("select * from t_kpi_sales tkpi where " +
-                                                                          "CAST(tkpi.doc_date as DATE) = CAST({0} AS DATE)", aux[0] + aux[1].PadLeft(2, '0') + aux[2].PadLeft(2, '0'));
+                                                                          "CAST(tkpi.doc_date as DATE) = CAST({0} AS DATE) and tkpi.slp_code = {1}", aux[0] + aux[1].PadLeft(2, '0') + aux[2].PadLeft(2, '0'), routeId);
                     var kpiLog =
-                        db.Database.SqlQuery<t_kpi_log>("select * from t_kpi_log tkpi where event_type <> 'NO_SALE' and CAST(tkpi.curr_date as DATE) = CAST({0} AS DATE)", aux[0] + aux[1].PadLeft(2, '0') + aux[2].PadLeft(2, '0'));
+                        db.Database.SqlQuery<t_kpi_log>("select * from t_kpi_log tkpi where event_type <> 'NO_SALE' and CAST(tkpi.curr_date as DATE) = CAST({0} AS DATE) and tkpi.route_id = {1}", aux[0] + aux[1].PadLeft(2, '0') + aux[2].PadLeft(2, '0'), routeId);
 
                     //Tiempo
                     respuesta.MarcaInicio = kpiLog.FirstOrDefault(x => x.EVENT_TYPE == "BEGIN_DAY")?.CURR_DATE?.ToString() ?? "sin datos";

@@ -42,11 +42,10 @@ namespace eSFAApi
                     sqlQuery = "select * from T_SALE_GOAL_SKU where [year] = @p0 AND [MONTH] = @p1";
                     var grupoProductos = _context.Database.SqlQuery<T_SALE_GOAL_SKU>(sqlQuery, anio, mes);
                    
-                    // The inner join keeps only SKUs that have both a goal for the route and at
-                    // least one sale in the month. A goal SKU with no sales is missing from every
-                    // total, so objectives can be understated.
+                    // The left join keeps every SKU with a goal for the route, also those with no
+                    // sale in the month, so they count in every total.
                     sqlQuery = "SELECT tsg.RUTA, tsg.FAMILIA, tsg.SKU, tsg.SKUD DESCRIPCION, tsg.VENTA, tsg.OBJETIVO FROM " +
-                        "(SELECT * FROM T_SALE_GOAL_X_SKU tsg WHERE tsg.ruta = @p0 AND tsg.[year] = @p1 AND tsg.[MONTH] = @p2) tsg JOIN " +                        
+                        "(SELECT * FROM T_SALE_GOAL_X_SKU tsg WHERE tsg.ruta = @p0 AND tsg.[year] = @p1 AND tsg.[MONTH] = @p2) tsg LEFT JOIN " +                        
                         "(select ti.ITEM_CODE, SUM(ti.LINE_TOTAL) VENTA from t_kpi_sales_row ti JOIN t_kpi_sales tks ON ti.DOC_ENTRY = tks.DOC_ENTRY " +
                         "where tks.slp_code = @p0 and YEAR(tks.doc_date) = @p1 AND MONTH(tks.doc_date) = @p2 " +
                         "group by ti.ITEM_CODE) tks ON tsg.SKU = tks.ITEM_CODE";

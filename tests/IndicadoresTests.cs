@@ -22,10 +22,9 @@ namespace Tests
         public void CoberturaYEfectividadEstimaLaHoraDeFin()
         {
             // El ejemplo del codigo: 20 clientes, cobertura 0.4, 8 visitados y 12 por visitar; a 6 minutos cada uno,
-            // con la ultima lectura a las 10:00 se termina a las 11:12. El dia de la ruta es el de hoy.
-            var hoy = ((int)DateTime.Now.DayOfWeek).ToString();
+            // con la ultima lectura a las 10:00 se termina a las 11:12. El dia de la ruta es el de la fecha: lunes, DAY_ 1.
             for (var i = 0; i < 20; i++)
-                Insertar("T_CUSTOMERS_X_T_ROUTE", new { ROUTE_ID = "R1", CUSTOMER_ID = "C" + i, DAY_ = hoy, WEEK_ = "1" });
+                Insertar("T_CUSTOMERS_X_T_ROUTE", new { ROUTE_ID = "R1", CUSTOMER_ID = "C" + i, DAY_ = "1", WEEK_ = "1" });
             Kpi("C0", Dia.AddHours(10).AddMinutes(-12), 0.3m);
             Kpi("C1", Dia.AddHours(10).AddMinutes(-6), 0.35m);
             Kpi("C2", Dia.AddHours(10), 0.4m);
@@ -113,6 +112,12 @@ namespace Tests
             Assert.Equal("P1", (string)vxo.Top[0].Sku);
             Assert.Equal(1.0m, (decimal)vxo.Familia[0].Proyeccion);
             Assert.Equal(0, vxo.Innovacion.Count);
+
+            // Un producto con objetivo y sin ventas en el mes tambien cuenta.
+            Insertar("T_SALE_GOAL_X_SKU", new { RUTA = "R1", YEAR = 2026, MONTH = 3, SKU = "P2", SKUD = "Dos", FAMILIA = "BEB", VENTA = 0m, OBJETIVO = 1000m });
+            vxo = Json(new WcfEsfaAdmin().ObtenerVentasPorObjetivo("R1", "2026-03"));
+            Assert.Equal(2000m, (decimal)vxo.Objetivo);
+            Assert.Equal(0.25m, (decimal)vxo.Avance);
         }
 
         [Fact]
@@ -135,6 +140,8 @@ namespace Tests
             Venta("V3", "C3", Dia.AddHours(11), 60, latitud: 14.5695m, longitud: -90.55m);
             Venta("V4", "C4", Dia.AddHours(12), 70, latitud: 14.6m, longitud: -90.6m);
             Insertar("t_kpi_log", new { EVENT_TYPE = "BEGIN_DAY", ROUTE_ID = "R1", CURR_DATE = Dia.AddHours(8) });
+            // Lo de otra ruta el mismo dia no cuenta.
+            Insertar("t_kpi_sales", new { DOC_ENTRY = "V5", CARD_CODE = "C5", SLP_CODE = "R2", DOC_DATE = Dia.AddHours(7), DOC_TOTAL = 1m, LATITUDE = 14.56m, LONGITUDE = -90.55m });
 
             var ed1 = Json(new WcfEsfaAdmin().ObtenerEjecucionDia1("R1", "2026-3-2"));
 
@@ -192,8 +199,9 @@ namespace Tests
             Insertar("T_NON_SALE_REASON", new { REASON_ID = 1m, DESCRIPTION = "Cerrado" });
             Insertar("T_NON_SALE_REASON", new { REASON_ID = 2m, DESCRIPTION = "Sin dinero" });
             for (var i = 0; i < 7; i++)
-                Insertar("t_kpi_log", new { EVENT_TYPE = "NO_SALE", DESCRIPTION = i < 3 ? "1" : "2", CURR_DATE = Dia.AddHours(9 + i) });
-            Insertar("t_kpi_log", new { EVENT_TYPE = "NO_SALE", DESCRIPTION = "1", CURR_DATE = Dia.AddDays(1) });
+                Insertar("t_kpi_log", new { EVENT_TYPE = "NO_SALE", ROUTE_ID = "R1", DESCRIPTION = i < 3 ? "1" : "2", CURR_DATE = Dia.AddHours(9 + i) });
+            Insertar("t_kpi_log", new { EVENT_TYPE = "NO_SALE", ROUTE_ID = "R1", DESCRIPTION = "1", CURR_DATE = Dia.AddDays(1) });
+            Insertar("t_kpi_log", new { EVENT_TYPE = "NO_SALE", ROUTE_ID = "R2", DESCRIPTION = "1", CURR_DATE = Dia.AddHours(9) });
 
             var nsr = Json(new WcfEsfaAdmin().ObtenerRazonesDeNoVenta("R1", "2026-3-2"));
 
@@ -214,12 +222,14 @@ namespace Tests
             Insertar("T_NOTIFICATION", new { ID = 2, MESSAGE = "Entregada", CREATE_DATE = Dia.AddHours(8), USER_ID = "5", DELIVERED = "Y" });
             Insertar("T_NOTIFICATION", new { ID = 3, MESSAGE = "Otro dia", CREATE_DATE = Dia.AddDays(-1), USER_ID = "5", DELIVERED = "N" });
             Insertar("T_NOTIFICATION", new { ID = 4, MESSAGE = "Otro usuario", CREATE_DATE = Dia, USER_ID = "6", DELIVERED = "N" });
+            Insertar("T_NOTIFICATION", new { ID = 5, MESSAGE = "Vendedor", CREATE_DATE = Dia, USER_ID = "V1", DELIVERED = "N" });
 
             var not = Json(new WcfEsfaAdmin().ObtenerNotificaciones("5", "2026-3-2"));
 
             Assert.True((bool)not.Exito);
             Assert.Equal(1, not.Notificaciones.Count);
             Assert.Equal("Hola", (string)not.Notificaciones[0].MESSAGE);
+            Assert.Equal("Vendedor", (string)Json(new WcfEsfaAdmin().ObtenerNotificaciones("V1", "2026-3-2")).Notificaciones[0].MESSAGE);
         }
 
         [Fact]
