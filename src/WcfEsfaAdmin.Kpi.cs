@@ -27,7 +27,7 @@ namespace eSFAApi
         /// </summary>
         public virtual string KPI(KpiT content)
         {
-            string expression;
+            string respuesta;
             using (eSFAEntities context = new eSFAEntities())
             {
                 try
@@ -41,26 +41,26 @@ namespace eSFAApi
                         // Only the first KPI row decides the customer and day whose sales get
                         // replaced. Rows for other customers in the same upload don't trigger
                         // deletes. A date in any other format throws and rolls everything back.
-                        DateTime dateTime = DateTime.ParseExact(((IEnumerable<KpiRow>)content.Kpis).First<KpiRow>().curr_date, "dd/MM/yyyy HH:mm:ss", null);
+                        DateTime dateTime = DateTime.ParseExact(content.Kpis.First().curr_date, "dd/MM/yyyy HH:mm:ss", null);
                         // Line rows are deleted before their headers because the rows are found
                         // through the headers' doc_entry. Once the headers are gone, the subquery
                         // would match nothing. A null customer id becomes an empty string, which
                         // matches no card code that is stored as null.
-                        context.Database.ExecuteSqlCommand("delete from t_kpi_sales_row where doc_entry in (select doc_entry from t_kpi_sales where card_code = @p0 and CAST(doc_date AS DATE) = @p1)", ((IEnumerable<KpiRow>)content.Kpis).First<KpiRow>().customer_id ?? string.Empty, dateTime.Date);
-                        context.Database.ExecuteSqlCommand("delete from t_kpi_sales where card_code = @p0 and CAST(doc_date AS DATE) = @p1", ((IEnumerable<KpiRow>)content.Kpis).First<KpiRow>().customer_id ?? string.Empty, dateTime.Date);
-                        string routeId = ((IEnumerable<KpiRow>)content.Kpis).First<KpiRow>().route_id;
+                        context.Database.ExecuteSqlCommand("delete from t_kpi_sales_row where doc_entry in (select doc_entry from t_kpi_sales where card_code = @p0 and CAST(doc_date AS DATE) = @p1)", content.Kpis.First().customer_id ?? string.Empty, dateTime.Date);
+                        context.Database.ExecuteSqlCommand("delete from t_kpi_sales where card_code = @p0 and CAST(doc_date AS DATE) = @p1", content.Kpis.First().customer_id ?? string.Empty, dateTime.Date);
+                        string routeId = content.Kpis.First().route_id;
                         // The filter is lazy and runs when AddRange enumerates it. It compares
                         // against the server's current day, not the uploaded curr_date, so an
                         // upload from a previous day is still checked against today's rows. Two
                         // rows for the same new customer in one upload are both added, since
                         // pending adds are not in the query.
-                        IEnumerable<KpiRow> newRows = ((IEnumerable<KpiRow>)content.Kpis).Where<KpiRow>((KpiRow a) => !context.T_KEY_PERFORMANCE_INDICATORS.Where<T_KEY_PERFORMANCE_INDICATORS>((T_KEY_PERFORMANCE_INDICATORS b) => DbFunctions.DiffDays(b.curr_date, new DateTime?(DateTime.Today)) == 0 && b.route_id.Equals(routeId)).Select<T_KEY_PERFORMANCE_INDICATORS, string>((T_KEY_PERFORMANCE_INDICATORS b) => b.customer_id).Contains<string>(a.customer_id));
+                        IEnumerable<KpiRow> newRows = content.Kpis.Where(a => !context.T_KEY_PERFORMANCE_INDICATORS.Where(b => DbFunctions.DiffDays(b.curr_date, DateTime.Today) == 0 && b.route_id.Equals(routeId)).Select(b => b.customer_id).Contains(a.customer_id));
                         // Every new row takes the first row's route_id, whatever route the row
                         // itself carries.
-                        context.T_KEY_PERFORMANCE_INDICATORS.AddRange(newRows.Select<KpiRow, T_KEY_PERFORMANCE_INDICATORS>((KpiRow x) => new T_KEY_PERFORMANCE_INDICATORS()
+                        context.T_KEY_PERFORMANCE_INDICATORS.AddRange(newRows.Select(x => new T_KEY_PERFORMANCE_INDICATORS()
                         {
                             route_id = routeId,
-                            curr_date = new DateTime?(DateTime.ParseExact(x.curr_date, "dd/MM/yyyy HH:mm:ss", null)),
+                            curr_date = DateTime.ParseExact(x.curr_date, "dd/MM/yyyy HH:mm:ss", null),
                             sale_employee_id = x.sale_employee_id,
                             latitude = x.latitude,
                             longitude = x.longitude,
@@ -78,10 +78,8 @@ namespace eSFAApi
                     }
                     if (content.KpiH != null && content.KpiH.Length != 0)
                     {
-                        KpiSales[] kpiHArray = content.KpiH;
-                        for (int i = 0; i < kpiHArray.Length; i++)
+                        foreach (KpiSales kpiH in content.KpiH)
                         {
-                            KpiSales kpiH = kpiHArray[i];
                             // DOC_ENTRY combines DocEntry, Series and DocNum. The line rows below
                             // build the same key from the header, which is how they stay joined to
                             // it.
@@ -89,19 +87,19 @@ namespace eSFAApi
                             {
                                 DOC_ENTRY = string.Format("{0:####}_{1}_{2:####}", kpiH.DocEntry, kpiH.Series, kpiH.DocNum),
                                 SYSTEM_COMPANY_ID = kpiH.SystemCompanyId,
-                                DOC_NUM = new decimal?(kpiH.DocNum),
+                                DOC_NUM = kpiH.DocNum,
                                 DOC_TYPE = kpiH.DocType,
                                 CANCELED = kpiH.Canceled,
                                 PRINTED = kpiH.Printed,
-                                DOC_DATE = new DateTime?(DateTime.ParseExact(kpiH.DocDate, "dd/MM/yyyy HH:mm:ss", null)),
-                                DOC_DUE_DATE = new DateTime?(DateTime.ParseExact(kpiH.DocDueDate, "dd/MM/yyyy HH:mm:ss", null)),
+                                DOC_DATE = DateTime.ParseExact(kpiH.DocDate, "dd/MM/yyyy HH:mm:ss", null),
+                                DOC_DUE_DATE = DateTime.ParseExact(kpiH.DocDueDate, "dd/MM/yyyy HH:mm:ss", null),
                                 CARD_CODE = kpiH.CardCode,
                                 CARD_NAME = kpiH.CardName,
                                 DISC_SUM = kpiH.DiscSum,
                                 DOC_TOTAL = kpiH.DocTotal,
                                 PAID_TO_DATE = kpiH.PaidToDate,
                                 SLP_CODE = kpiH.SlpCode,
-                                CREATE_DATE = new DateTime?(DateTime.ParseExact(kpiH.CreateDate, "dd/MM/yyyy HH:mm:ss", null)),
+                                CREATE_DATE = DateTime.ParseExact(kpiH.CreateDate, "dd/MM/yyyy HH:mm:ss", null),
                                 SERIES = kpiH.Series,
                                 SERIE_TYPE = kpiH.SerieType,
                                 LATITUDE = kpiH.Latitude,
@@ -111,7 +109,7 @@ namespace eSFAApi
                             // type, so an invoice and an order sharing a DocEntry keep their own lines.
                             // If KpiR is null while headers are present, this throws and the whole
                             // upload rolls back.
-                            context.t_kpi_sales_row.AddRange(((IEnumerable<KpiSalesRow>)content.KpiR).Where<KpiSalesRow>((KpiSalesRow x) => x.DocEntry == kpiH.DocEntry && x.DocType == kpiH.DocType).Select<KpiSalesRow, t_kpi_sales_row>((KpiSalesRow x) => new t_kpi_sales_row()
+                            context.t_kpi_sales_row.AddRange(content.KpiR.Where(x => x.DocEntry == kpiH.DocEntry && x.DocType == kpiH.DocType).Select(x => new t_kpi_sales_row()
                             {
                                 DOC_ENTRY = string.Format("{0:####}_{1}_{2:####}", kpiH.DocEntry, kpiH.Series, kpiH.DocNum),
                                 DOC_TYPE = x.DocType,
@@ -133,9 +131,9 @@ namespace eSFAApi
                     if (content.KpiL != null && content.KpiL.Length != 0)
                     {
                         // A missing log timestamp falls back to the server's local time.
-                        context.t_kpi_log.AddRange(((IEnumerable<KpiLog>)content.KpiL).Select<KpiLog, t_kpi_log>((KpiLog x) => new t_kpi_log()
+                        context.t_kpi_log.AddRange(content.KpiL.Select(x => new t_kpi_log()
                         {
-                            CURR_DATE = new DateTime?((!string.IsNullOrEmpty(x.curr_date) ? DateTime.ParseExact(x.curr_date, "dd/MM/yyyy HH:mm:ss", null) : DateTime.Now)),
+                            CURR_DATE = !string.IsNullOrEmpty(x.curr_date) ? DateTime.ParseExact(x.curr_date, "dd/MM/yyyy HH:mm:ss", null) : DateTime.Now,
                             CUSTOMER_ID = x.customer_id,
                             DESCRIPTION = x.description,
                             EVENT_TYPE = x.event_type,
@@ -149,48 +147,48 @@ namespace eSFAApi
                         // All priorities for the route of the first entry are replaced. Entries
                         // for other routes in the same upload are added without clearing those
                         // routes first.
-                        context.Database.ExecuteSqlCommand("delete from T_SHIPMENT_PRIORITY where RUTA = @p0", ((IEnumerable<KpiCustomerPriority>)content.KpiO).First<KpiCustomerPriority>().ruta ?? string.Empty);
-                        context.T_SHIPMENT_PRIORITY.AddRange(((IEnumerable<KpiCustomerPriority>)content.KpiO).Select<KpiCustomerPriority, T_SHIPMENT_PRIORITY>((KpiCustomerPriority x) => new T_SHIPMENT_PRIORITY()
+                        context.Database.ExecuteSqlCommand("delete from T_SHIPMENT_PRIORITY where RUTA = @p0", content.KpiO.First().ruta ?? string.Empty);
+                        context.T_SHIPMENT_PRIORITY.AddRange(content.KpiO.Select(x => new T_SHIPMENT_PRIORITY()
                         {
                             CLIENTE = x.cliente,
                             RUTA = x.ruta,
                             SYSTEM_COMPANY_ID = x.system_company_id,
                             EMBARQUE = x.embarque,
-                            PRIORIDAD = new int?(x.prioridad),
-                            FECHA = new DateTime?((!string.IsNullOrEmpty(x.fecha) ? DateTime.ParseExact(x.fecha, "dd/MM/yyyy HH:mm:ss", null) : DateTime.Now))
+                            PRIORIDAD = x.prioridad,
+                            FECHA = !string.IsNullOrEmpty(x.fecha) ? DateTime.ParseExact(x.fecha, "dd/MM/yyyy HH:mm:ss", null) : DateTime.Now
                         }));
                     }
                     // Validation errors surface here as DbEntityValidationException, before the
                     // commit, so the catch can still roll back.
                     context.SaveChanges();
                     context.Database.CurrentTransaction.Commit();
-                    expression = JsonConvert.SerializeObject("exito");
+                    respuesta = JsonConvert.SerializeObject("exito");
                 }
                 catch (DbEntityValidationException dbEntityValidationException)
                 {
                     context.Database.CurrentTransaction.Rollback();
-                    string str = string.Empty;
+                    string errores = string.Empty;
                     // Flattens every entity's validation failures into one string, so the device
                     // gets each property and message.
                     foreach (DbEntityValidationResult entityValidationError in dbEntityValidationException.EntityValidationErrors)
                     {
-                        str = str + string.Format("Entity of type \"{0}\" in state \"{1}\" has the following validation errors: ", entityValidationError.Entry.Entity.GetType().Name, entityValidationError.Entry.State);
+                        errores = errores + string.Format("Entity of type \"{0}\" in state \"{1}\" has the following validation errors: ", entityValidationError.Entry.Entity.GetType().Name, entityValidationError.Entry.State);
                         foreach (DbValidationError validationError in entityValidationError.ValidationErrors)
                         {
-                            str = str + string.Format("- Property: \"{0}\", Error: \"{1}\"", validationError.PropertyName, validationError.ErrorMessage);
+                            errores = errores + string.Format("- Property: \"{0}\", Error: \"{1}\"", validationError.PropertyName, validationError.ErrorMessage);
                         }
                     }
-                    expression = JsonConvert.SerializeObject(str);
+                    respuesta = JsonConvert.SerializeObject(errores);
                 }
                 catch (Exception exception)
                 {
                     context.Database.CurrentTransaction?.Rollback();
                     // The full exception text, including the stack trace, goes back to the caller
                     // as the response body.
-                    expression = JsonConvert.SerializeObject(exception.ToString());
+                    respuesta = JsonConvert.SerializeObject(exception.ToString());
                 }
             }
-            return expression;
+            return respuesta;
         }
     }
 }
