@@ -21,7 +21,7 @@ namespace eSFAApi
                 // fecha is split on '-' and expected as year-month-day; fewer than three parts
                 // throws and is reported through the catch as Exito false. Example: "2024-3-7"
                 // becomes "20240307" after padding month and day.
-                var aux = fecha.Split('-');
+                var partesFecha = fecha.Split('-');
                 var ixdenex = new GeoCoordinate(14.5600, -90.5500);
 
                 using (var db = new eSFAEntities())
@@ -31,12 +31,12 @@ namespace eSFAApi
                     // carry the route as slp_code.
                     var kpis =
                         db.Database.SqlQuery<T_KEY_PERFORMANCE_INDICATORS>("select * from t_key_performance_indicators tkpi where " +
-                                                                              "CAST(tkpi.curr_date as DATE) = CAST({0} AS DATE) and tkpi.route_id = {1}", aux[0] + aux[1].PadLeft(2, '0') + aux[2].PadLeft(2, '0'), routeId);
+                                                                              "CAST(tkpi.curr_date as DATE) = CAST({0} AS DATE) and tkpi.route_id = {1}", partesFecha[0] + partesFecha[1].PadLeft(2, '0') + partesFecha[2].PadLeft(2, '0'), routeId);
                     var kpisSales =
                         db.Database.SqlQuery<t_kpi_sales>("select * from t_kpi_sales tkpi where " +
-                                                                          "CAST(tkpi.doc_date as DATE) = CAST({0} AS DATE) and tkpi.slp_code = {1}", aux[0] + aux[1].PadLeft(2, '0') + aux[2].PadLeft(2, '0'), routeId);
+                                                                          "CAST(tkpi.doc_date as DATE) = CAST({0} AS DATE) and tkpi.slp_code = {1}", partesFecha[0] + partesFecha[1].PadLeft(2, '0') + partesFecha[2].PadLeft(2, '0'), routeId);
                     var kpiLog =
-                        db.Database.SqlQuery<t_kpi_log>("select * from t_kpi_log tkpi where event_type <> 'NO_SALE' and CAST(tkpi.curr_date as DATE) = CAST({0} AS DATE) and tkpi.route_id = {1}", aux[0] + aux[1].PadLeft(2, '0') + aux[2].PadLeft(2, '0'), routeId);
+                        db.Database.SqlQuery<t_kpi_log>("select * from t_kpi_log tkpi where event_type <> 'NO_SALE' and CAST(tkpi.curr_date as DATE) = CAST({0} AS DATE) and tkpi.route_id = {1}", partesFecha[0] + partesFecha[1].PadLeft(2, '0') + partesFecha[2].PadLeft(2, '0'), routeId);
 
                     //Tiempo
                     respuesta.MarcaInicio = kpiLog.FirstOrDefault(x => x.EVENT_TYPE == "BEGIN_DAY")?.CURR_DATE?.ToString() ?? "sin datos";

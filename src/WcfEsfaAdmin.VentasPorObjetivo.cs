@@ -73,7 +73,7 @@ namespace eSFAApi
                         // With sales of 500, a goal of 1000, 10 effective days and 20 scheduled
                         // days, AVANCE is 0.5 and PROYECCION is 0.5 / 0.5 = 1.0. The days check
                         // inside is always true after the guard above.
-                        var innnovacion = dataResult
+                        var skusInnovacion = dataResult
                             .Where(x => grupoProductos.Any(y => y.TYPE.Equals("INNOVACION") && y.SKU.Equals(x.SKU)))
                             .Select(x =>
                             new SaleGoalSku
@@ -88,7 +88,7 @@ namespace eSFAApi
                             }).ToArray();
 
                         // A SKU tagged as both TOP and INNOVACION appears in both lists.
-                        var top_ = dataResult
+                        var skusTop = dataResult
                             .Where(x => grupoProductos.Any(y => y.TYPE.Equals("TOP") && y.SKU.Equals(x.SKU)))
                             .Select(x =>
                             new SaleGoalSku
@@ -136,7 +136,7 @@ namespace eSFAApi
                                 return sku;
                             }).FirstOrDefault();
 
-                        foreach (SaleGoalSku item in top_)
+                        foreach (SaleGoalSku item in skusTop)
                         {
                             dynamic _top = new JObject();
                             _top.Sku = item.SKU;
@@ -154,7 +154,7 @@ namespace eSFAApi
                             top.Add(_top);
                         }
 
-                        foreach (SaleGoalSku item in innnovacion)
+                        foreach (SaleGoalSku item in skusInnovacion)
                         {
                             dynamic _innovacion = new JObject();
                             _innovacion.Sku = item.SKU;

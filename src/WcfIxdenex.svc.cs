@@ -1,5 +1,3 @@
-#pragma warning disable CS0219, CS1584, CS1587, CS1591, CS1658, CS0168
-
 using eSFAApi.Vertical;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -186,9 +184,9 @@ namespace eSFAApi
 
                 using (var myDataContext = new eSFAEntities())
                 {
-                    var objToReturn = myDataContext.Database.SqlQuery<T_USER>("SELECT * FROM T_USER tu WHERE tu.USER_ID = @p0 AND tu.USER_TYPE = 'H' AND tu.PASSWORD = @p1", resultado.User ?? string.Empty, srv.Cifrar(resultado.Pass) ?? string.Empty).FirstOrDefault();
+                    var usuario = myDataContext.Database.SqlQuery<T_USER>("SELECT * FROM T_USER tu WHERE tu.USER_ID = @p0 AND tu.USER_TYPE = 'H' AND tu.PASSWORD = @p1", resultado.User ?? string.Empty, srv.Cifrar(resultado.Pass) ?? string.Empty).FirstOrDefault();
 
-                    if (objToReturn != null)
+                    if (usuario != null)
                     {
                         obj.Exito = true;                        
 
@@ -214,9 +212,9 @@ namespace eSFAApi
                         }
                     }
 
-                    objToReturn = myDataContext.Database.SqlQuery<T_USER>("SELECT * FROM T_USER tu WHERE tu.USER_ID = @p0 AND tu.USER_TYPE = 'D' AND tu.PASSWORD = @p1", resultado.User ?? string.Empty, srv.Cifrar(resultado.Pass) ?? string.Empty).FirstOrDefault();
+                    usuario = myDataContext.Database.SqlQuery<T_USER>("SELECT * FROM T_USER tu WHERE tu.USER_ID = @p0 AND tu.USER_TYPE = 'D' AND tu.PASSWORD = @p1", resultado.User ?? string.Empty, srv.Cifrar(resultado.Pass) ?? string.Empty).FirstOrDefault();
 
-                    if (objToReturn == null)
+                    if (usuario == null)
                     {
                         obj.Exito = false;                                                
                         return JsonConvert.SerializeObject(obj);
