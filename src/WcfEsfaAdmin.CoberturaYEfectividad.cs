@@ -67,7 +67,7 @@ namespace eSFAApi
                 int clientesActual = bd.T_CUSTOMERS_X_T_ROUTE.Count(x => x.ROUTE_ID.Equals(routeId) && x.DAY_.Equals(diaActual) && x.WEEK_.Equals("1"));
 
                 //GUARDAR LA INFO EN UN OBJETO DYNAMICO
-                retorno.VisitasRealizadas = Convert.ToInt32(Math.Round(Convert.ToDecimal(clientesActual) * ultimoKPI.coverage.Value, 0));
+                retorno.VisitasRealizadas = Convert.ToInt32(Math.Round(clientesActual * ultimoKPI.coverage.Value, 0));
                 retorno.ClientesXRuta = clientesActual;
                 retorno.Coverage = ultimoKPI.coverage;
                 retorno.Effectiveness = ultimoKPI.effectiveness;
@@ -76,17 +76,16 @@ namespace eSFAApi
                 // with two or more.
                 if (ListaKPI.Count > 1)
                 {
-                    var primerKPI = ListaKPI.LastOrDefault();
-                    var tiempo = primerKPI.curr_date - ListaKPI.FirstOrDefault().curr_date;
+                    var tiempo = ultimoKPI.curr_date - ListaKPI.FirstOrDefault().curr_date;
                     // Readings are treated as one per visit, so n readings span n-1 intervals.
                     // Example: 5 readings over 60 minutes give 15 minutes per visit.
-                    var minxvisita = Convert.ToDouble( tiempo.Value.TotalMinutes) / (ListaKPI.Count - 1);
+                    var minxvisita = tiempo.Value.TotalMinutes / (ListaKPI.Count - 1);
                     retorno.TiempoXVisita = minxvisita;
                     
                     // Projects finishing time from the last reading: unvisited customers times
                     // average minutes. Example: 20 customers, coverage 0.4, so 8 done and 12 left;
                     // at 6 minutes each, last reading 10:00 gives 11:12.
-                    retorno.HoraEstimada = ((DateTime) primerKPI.curr_date).AddMinutes(
+                    retorno.HoraEstimada = ((DateTime) ultimoKPI.curr_date).AddMinutes(
 
                         minxvisita * 
                         (clientesActual - Math.Round(clientesActual * Convert.ToDouble(ultimoKPI.coverage.Value),0))

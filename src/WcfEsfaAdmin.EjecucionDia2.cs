@@ -103,9 +103,7 @@ namespace eSFAApi
 
                     jsonresp.Exito = true;
 
-                    string resu = JsonConvert.SerializeObject(jsonresp, Newtonsoft.Json.Formatting.None);
-
-                    return resu;
+                    return JsonConvert.SerializeObject(jsonresp, Newtonsoft.Json.Formatting.None);
                 }
             }
             catch (Exception ex)
@@ -113,9 +111,7 @@ namespace eSFAApi
                 jsonresp.Exito = false;
                 jsonresp.Mensaje = ex.Message;
 
-                string resu = JsonConvert.SerializeObject(jsonresp, Newtonsoft.Json.Formatting.None);
-
-                return resu;
+                return JsonConvert.SerializeObject(jsonresp, Newtonsoft.Json.Formatting.None);
             }
         }
         #endregion

@@ -115,8 +115,7 @@ namespace eSFAApi
                 response.Mensaje = ex.Message;
             }
 
-            var jsonNet = JsonConvert.SerializeObject(response, Formatting.None);
-            return jsonNet;
+            return JsonConvert.SerializeObject(response, Formatting.None);
         }
     }
 }
